@@ -1,0 +1,45 @@
+using Xunit;
+
+namespace SelvoTec.Tests
+{
+    /// <summary>
+    /// The rules by which ArgsUtils turns the command line into switches.
+    /// </summary>
+    public class ArgsUtilsTests
+    {
+        [Fact]
+        public void SwitchFollowedBySwitchIsAFlag()
+        {
+            var arguments = ArgsUtils.GetArguments("-limit", "-5");
+            Assert.True(arguments.HasArgument("limit"));
+            Assert.True(arguments.HasArgument("5"));
+            Assert.Null(arguments.GetArgument("limit"));
+        }
+
+        [Fact]
+        public void NamesLoseEveryDashSlashAndQuoteAndMatchInAnyCase()
+        {
+            var arguments = ArgsUtils.GetArguments("/Auto-Post", "--\"Client\"", "\"Acme\"");
+            Assert.True(arguments.HasArgument("AUTOPOST"));
+            Assert.Equal("Acme", arguments.GetArgument("client"));
+        }
+
+        [Fact]
+        public void FirstOfARepeatedSwitchWins()
+        {
+            var arguments = ArgsUtils.GetArguments("/client", "Acme", "/client", "Other");
+            Assert.Equal("Acme", arguments.GetArgument("client"));
+            Assert.Equal(new[] { "Acme", "Other" }, arguments.GetArguments("client"));
+        }
+
+        [Fact]
+        public void TypedArgumentFallsBackToDefault()
+        {
+            var arguments = ArgsUtils.GetArguments("/days", "7", "/flag", "/count", "many");
+            Assert.Equal(7, arguments.GetArgument<int>("days"));
+            Assert.Equal(0, arguments.GetArgument<int>("absent"));
+            Assert.False(arguments.GetArgument<bool>("flag"));
+            Assert.Equal(0, arguments.GetArgument<int>("count"));
+        }
+    }
+}
