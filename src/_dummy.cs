@@ -272,11 +272,11 @@ namespace SelvoTec
                         }
                         if (typeof(T).Equals(typeof(bool?)))
                         {
-                            return bool.TryParse(argument.Value, out v) ? (T)((object)Convert.ChangeType(v, typeof(T))) : default(T);
+                            return bool.TryParse(argument.Value, out v) ? (T)((object)v) : default(T);
                         }
                         if (typeof(T).Equals(typeof(Guid?)))
                         {
-                            return Guid.TryParse(argument.Value, out guid) ? (T)((object)Convert.ChangeType(guid, typeof(T))) : default(T);
+                            return Guid.TryParse(argument.Value, out guid) ? (T)((object)guid) : default(T);
                         }
                         if (typeof(T).Equals(typeof(double)))
                         {

@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 namespace SelvoTec.Tests
@@ -35,11 +36,14 @@ namespace SelvoTec.Tests
         [Fact]
         public void TypedArgumentFallsBackToDefault()
         {
-            var arguments = ArgsUtils.GetArguments("/days", "7", "/flag", "/count", "many");
+            var arguments = ArgsUtils.GetArguments("/days", "7", "/flag", "/count", "many", "/verbose", "true", "/id", "6f9619ff-8b86-d011-b42d-00c04fc964ff");
             Assert.Equal(7, arguments.GetArgument<int>("days"));
             Assert.Equal(0, arguments.GetArgument<int>("absent"));
             Assert.False(arguments.GetArgument<bool>("flag"));
             Assert.Equal(0, arguments.GetArgument<int>("count"));
+            // Nullable types are converted too, not only their plain forms.
+            Assert.Equal(true, arguments.GetArgument<bool?>("verbose"));
+            Assert.Equal(new Guid("6f9619ff-8b86-d011-b42d-00c04fc964ff"), arguments.GetArgument<Guid?>("id"));
         }
     }
 }
