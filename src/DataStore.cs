@@ -81,10 +81,10 @@ namespace SelvoTec
             catch (Exception ex)
             {
                 MessageBox.Show(string.Format("Could not reach database.\r\n\r\n{0}", ex.Message), "TALTETRA Volumes Fetcher", MessageBoxButton.OK, MessageBoxImage.Hand);
+                // On failure the caller gets null, never a reader left from an earlier query.
+                return null;
             }
 
-            // On failure this returns whatever reader was stored before, which is null on a first
-            // call.
             return _DataReader;
         }
 

@@ -72,6 +72,7 @@ namespace SelvoTec
             if (report == null)
             {
                 Results.ItemsSource = null;
+                Totals.Text = string.Empty;
                 return;
             }
             Results.ItemsSource = report.Results.DefaultView;

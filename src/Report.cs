@@ -391,8 +391,8 @@ FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1)
                         }
                         break;
                 }
-                // Select returns null when its command failed on a fresh store; the caller gets
-                // null rather than an empty report.
+                // Select returns null when its command failed; the caller gets null rather than
+                // an empty report.
                 if (reader == null)
                     return null;
 
