@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 
@@ -44,13 +45,14 @@ namespace SelvoTec
             IntPtr hToken;
             // NEW_CREDENTIALS keeps the local identity and uses the given account only for
             // outbound network access, which is why it suits reaching remote shares or servers.
-            ImpersonationImports.LogonUser(
+            if (ImpersonationImports.LogonUser(
                 username
                 , domain
                 , password
                 , ImpersonationImports.LOGON32_LOGON_NEW_CREDENTIALS
                 , ImpersonationImports.LOGON32_PROVIDER_DEFAULT
-                , out hToken);
+                , out hToken) == 0)
+                throw new Win32Exception(Marshal.GetLastWin32Error());
 
             // The token handle can be closed once Impersonate has run; the context is then used to
             // revert.
