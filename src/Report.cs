@@ -272,13 +272,15 @@ Select Workflow, Success, Pended, Skipped, ManualReview, Total, CASE WHEN Total=
                         // per-job span is found, and both values are in hours. For example, 150
                         // minutes gives 2.50. The machine count strips the '.MASON' suffix before
                         // counting distinct names, so both spellings of one machine count once.
+                        // An item joins once per attempt, so it is counted, and its minutes summed,
+                        // on its first attempt row alone.
                         reader = dataStore.Select(@"SELECT fullDataSet.Workflow,
 (CASE WHEN AVG(actualMin) IS NULL THEN CAST(ROUND(AVG(totalMin)/60.0, 2) AS DECIMAL(9,2)) ELSE CAST(ROUND(AVG(actualMin)/60.0, 2) AS DECIMAL(9,2)) END) AS AvgTotalRunTimeofJob,
 CAST(ROUND(AVG(totalMin)/60.0, 2) AS DECIMAL(9,2)) AS AvgAggregatedWorkItemProcessingTimes,
 AVG(numWorkItems) AS AvgNumberofWorkItems,
 AVG(numMachines) AS AvgNumberofMachines
 FROM (SELECT Scripts.Name AS 'Workflow',
-       COUNT(1) AS numWorkItems,
+       COUNT(DISTINCT WorkItems.Id) AS numWorkItems,
        COUNT(DISTINCT REPLACE(MachineName, '.MASON', '')) AS numMachines,
        (SELECT MAX(jobRunTime) FROM
 		(SELECT DATEDIFF(mi , MIN(WorkItems.DateStarted), MAX(WorkItems.DateStopped)) AS jobRunTime, Scripts.Name AS JobDescription
@@ -292,9 +294,9 @@ FROM (SELECT Scripts.Name AS 'Workflow',
 			AND WorkItems.DateStopped<=CONVERT(DATETIME, (SELECT AVG(CONVERT(float, DateStopped)) + STDEV(CONVERT(float, DateStopped)) FROM WorkItems (NOLOCK) WHERE WorkItems.JobId = Jobs.Id))
 		GROUP BY Scripts.Name, CONVERT(VARCHAR(10),DATEADD(mi, DATEDIFF(mi, GETUTCDATE(), GETDATE()), WorkItems.DateStarted),10)) jobRunTimes
 	WHERE jobRunTimes.JobDescription = Scripts.Name) AS actualMin,
-	SUM(DATEDIFF(mi , WorkItems.DateStarted, DateStopped)) AS totalMin
+	SUM(CASE WHEN WorkItemAttempts.AttemptRow = 1 THEN DATEDIFF(mi , WorkItems.DateStarted, DateStopped) END) AS totalMin
 	FROM WorkItems (NOLOCK)
-	LEFT OUTER JOIN WorkItemAttempts ON WorkItems.Id = WorkItemAttempts.WorkItemId 
+	LEFT OUTER JOIN (SELECT WorkItemId, MachineName, ROW_NUMBER() OVER (PARTITION BY WorkItemId ORDER BY MachineName) AS AttemptRow FROM WorkItemAttempts WHERE MachineName IS NOT NULL AND MachineName!='UNKNOWN') WorkItemAttempts ON WorkItems.Id = WorkItemAttempts.WorkItemId 
 	LEFT OUTER JOIN Jobs ON Jobs.Id = WorkItems.JobId 
 	LEFT OUTER JOIN Scripts ON WorkItems.ScriptId = Scripts.Id 
 	WHERE WorkItemAttempts.MachineName IS NOT NULL
