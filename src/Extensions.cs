@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace SelvoTec
@@ -38,10 +39,10 @@ namespace SelvoTec
         public static string ToNullableDateTime(this DateTime dateTime)
         {
             // MinValue and MaxValue dates are treated as "no date" and become the SQL literal
-            // NULL; any other value is converted to UTC and wrapped in single quotes for use in
-            // SQL text.
+            // NULL; any other value is converted to UTC, written in ISO 8601 form, which the server
+            // reads the same whatever the culture, and wrapped in single quotes for use in SQL text.
             if (!dateTime.Date.Equals(DateTime.MinValue.Date) && !dateTime.Date.Equals(DateTime.MaxValue.Date))
-                return string.Format("'{0}'", dateTime.ToUniversalTime().ToString());
+                return string.Format("'{0}'", dateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture));
             else
                 return "NULL";
         }
@@ -50,7 +51,7 @@ namespace SelvoTec
         {
             if (dateTime != null)
                 if (!dateTime.Value.Date.Equals(DateTime.MinValue.Date) && !dateTime.Value.Date.Equals(DateTime.MaxValue.Date))
-                    return string.Format("'{0}'", dateTime.Value.ToUniversalTime().ToString());
+                    return string.Format("'{0}'", dateTime.Value.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture));
 
             return "NULL";
         }

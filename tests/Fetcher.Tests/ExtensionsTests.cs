@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Xunit;
 
 namespace SelvoTec.Tests
@@ -33,6 +34,25 @@ namespace SelvoTec.Tests
             Assert.True(((object)true).AsBool(false));
             Assert.False("yes".AsBool(false));
             Assert.True(DBNull.Value.AsBool(true));
+        }
+
+        [Fact]
+        public void SqlDateTextIsTheSameInEveryCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                // Day-first, with dots: the server would misread or reject this culture's text.
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var date = new DateTime(2026, 3, 4, 8, 5, 0, DateTimeKind.Utc);
+                Assert.Equal("'2026-03-04T08:05:00.000'", date.ToNullableDateTime());
+                Assert.Equal("'2026-03-04T08:05:00.000'", ((DateTime?)date).ToNullableDateTime());
+                Assert.Equal("NULL", DateTime.MinValue.ToNullableDateTime());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
