@@ -200,9 +200,8 @@ namespace SelvoTec
                     }
                     else
                     {
-                        // Here the Skipped and Error columns match fewer outcome strings than the
-                        // Total sum does. So Total can exceed the sum of the shown columns when
-                        // 'SkipProcessing' or 'ErrorOccured' items exist.
+                        // Here the Skipped and Error columns, and so Total, leave out the
+                        // 'SkipProcessing' and 'ErrorOccured' outcomes.
                         reader = dataStore.Select(@"WITH Outcomes (Workflow, Success, Pended, Skipped, ManualReview, Error, Total) 
         AS 
         ( SELECT 
@@ -214,9 +213,9 @@ namespace SelvoTec
         		SUM(CASE WHEN OutcomeString= 'Error' or OutcomeString = 'Unsuccessful' or OutcomeString = 'Unknown' or OutcomeString = 'TimedOut' THEN 1 ELSE 0 END),
         		(SUM(CASE WHEN OutcomeString='Success' THEN 1 ELSE 0 END)+
         		SUM(CASE WHEN OutcomeString='Pended' THEN 1 ELSE 0 END)+
-                SUM(CASE WHEN OutcomeString= 'Skipped' or OutcomeString= 'SkipProcessing' THEN 1 ELSE 0 END)+
+                SUM(CASE WHEN OutcomeString= 'Skipped' THEN 1 ELSE 0 END)+
                 SUM(CASE WHEN OutcomeString= 'ManualReview' THEN 1 ELSE 0 END)+
-        		SUM(CASE WHEN OutcomeString= 'Error' or OutcomeString = 'Unsuccessful' or OutcomeString = 'Unknown' or OutcomeString = 'TimedOut' or OutcomeString = 'ErrorOccured' THEN 1 ELSE 0 END)
+        		SUM(CASE WHEN OutcomeString= 'Error' or OutcomeString = 'Unsuccessful' or OutcomeString = 'Unknown' or OutcomeString = 'TimedOut' THEN 1 ELSE 0 END)
         		) FROM WorkItems JOIN Scripts on Scripts.Id = WorkItems.ScriptId WHERE DateStopped >='{0}' AND DateStopped<'{1}' GROUP BY ScriptId ) 
         Select Workflow, Success, Pended, Skipped, ManualReview, Error, Total, CASE WHEN Total=0 THEN '0.00%' ELSE CAST(CAST(CAST(Success as float) / CAST(Total as float) as decimal(6,2))*100 as varchar(6))+'%' END as SuccessRate
         FROM Outcomes order by Workflow asc", Date, DateII.AddDays(1));
