@@ -364,6 +364,8 @@ FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1)
                         break;
                     //Totals without errors
                     case ReportType.TotalOutcomesNoErrors:
+                        // With no item in the listed outcomes the rates are left empty rather than
+                        // dividing by a TotalProcessed of zero.
                         if (ClientName.ToLower().Contains("privono"))
                         {
                             reader = dataStore.Select(@"WITH TotalOutcomes (TotalSuccess, TotalPended, TotalSkipped, TotalManualReview, ID) AS 
@@ -373,7 +375,7 @@ FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1)
 	SUM(CASE WHEN OutcomeString= 'ManualReview' THEN 1 ELSE 0 END), 
     1 FROM WorkItems WHERE DateStopped>='{0}' AND DateStopped<'{1}'), 
 TotalValues (TotalProcessed, ID) AS (SELECT(TotalSuccess+TotalPended+TotalSkipped+TotalManualReview),1 FROM TotalOutcomes)
-Select TotalSuccess, TotalPended, TotalSkipped, TotalManualReview, TotalProcessed, CAST(CAST(CAST((SELECT TotalSuccess) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS SuccessRate, CAST(CAST(CAST((SELECT TotalPended) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS PendRate, CAST(CAST(CAST((SELECT TotalSkipped) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS SkipRate, CAST(CAST(CAST((SELECT TotalManualReview) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2))as varchar(6)) + '%' AS ManualReviewRate 
+Select TotalSuccess, TotalPended, TotalSkipped, TotalManualReview, TotalProcessed, CAST(CAST(CAST((SELECT TotalSuccess) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS SuccessRate, CAST(CAST(CAST((SELECT TotalPended) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS PendRate, CAST(CAST(CAST((SELECT TotalSkipped) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS SkipRate, CAST(CAST(CAST((SELECT TotalManualReview) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2))as varchar(6)) + '%' AS ManualReviewRate 
 FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1));
                         }
                         
@@ -386,8 +388,8 @@ FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1)
         SUM(CASE WHEN OutcomeString= 'ManualReview' THEN 1 ELSE 0 END), 
         1 FROM WorkItems WHERE DateStopped>='{0}' AND DateStopped<'{1}' ), 
 TotalValues (TotalProcessed, ID) AS (SELECT(TotalSuccess+TotalPended+TotalSkipped+TotalManualReview),1 FROM TotalOutcomes)
-Select TotalSuccess, TotalPended, TotalSkipped, TotalManualReview, TotalProcessed, CAST(CAST(CAST((SELECT TotalSuccess) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS SuccessRate, 
-CAST(CAST(CAST((SELECT TotalPended) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS PendRate, CAST(CAST(CAST((SELECT TotalSkipped) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS SkipRate, CAST(CAST(CAST((SELECT TotalManualReview) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2))as varchar(6)) + '%' AS ManualReviewRate 
+Select TotalSuccess, TotalPended, TotalSkipped, TotalManualReview, TotalProcessed, CAST(CAST(CAST((SELECT TotalSuccess) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS SuccessRate, 
+CAST(CAST(CAST((SELECT TotalPended) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS PendRate, CAST(CAST(CAST((SELECT TotalSkipped) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS SkipRate, CAST(CAST(CAST((SELECT TotalManualReview) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2))as varchar(6)) + '%' AS ManualReviewRate 
 FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1));
                         }
                         break;
