@@ -14,18 +14,18 @@ namespace SelvoTec
         {
             // Switch names are stored lower-case without prefixes, so "/client" and "-Client" are
             // equivalent.
-            ArgsUtils.Arguments arguments = ArgsUtils.GetArguments(e.Args);
+            var arguments = ArgsUtils.GetArguments(e.Args);
             if (arguments.HasArgument("client"))
             {
-                App.CommandLineClientName = arguments.GetArgument("client");
+                CommandLineClientName = arguments.GetArgument("client");
             }
             if (arguments.HasArgument("connectionstring"))
             {
-                App.ConnectionString = arguments.GetArgument("ConnectionString");
+                ConnectionString = arguments.GetArgument("ConnectionString");
             }
             if (arguments.HasArgument("UseImpersonate"))
             {
-                this.UseImpersonate = true;
+                UseImpersonate = true;
             }
             Report report = null;
             if (arguments.HasArgument("AutoPost"))
@@ -35,15 +35,15 @@ namespace SelvoTec
                     string clientName = string.Empty;
                     // A client given on the command line takes precedence over the ClientName app
                     // setting.
-                    if (!string.IsNullOrEmpty(App.CommandLineClientName))
+                    if (!string.IsNullOrEmpty(CommandLineClientName))
                     {
-                        clientName = App.CommandLineClientName;
+                        clientName = CommandLineClientName;
                     }
                     else
                     {
                         clientName = ConfigurationManager.AppSettings["ClientName"];
                     }
-                    if (this.UseImpersonate)
+                    if (UseImpersonate)
                     {
                         ConfigurationManager.AppSettings["UseImpersonation"].AsBool(false);
                         string impersonate_domain = ConfigurationManager.AppSettings["ImpersonateDomain"];
@@ -56,21 +56,17 @@ namespace SelvoTec
                         {
                             // "Yesterday" uses local time with the time of day dropped. A run just
                             // after midnight therefore reports the day that has just ended.
-                            DateTime dateTime = DateTime.Now;
-                            dateTime = dateTime.AddDays(-1.0);
-                            report = Report.GetDaily(dateTime.Date);
+                            report = Report.GetDaily(DateTime.Now.AddDays(-1).Date);
                         });
                     }
                     else
                     {
-                        DateTime dateTime = DateTime.Now;
-                        dateTime = dateTime.AddDays(-1.0);
-                        report = Report.GetDaily(dateTime.Date);
+                        report = Report.GetDaily(DateTime.Now.AddDays(-1).Date);
                     }
                     // If no report was assigned, this line throws and the catch below prints the
                     // message instead of posting.
                     string url = UrlBuilder.GetURL(clientName, report.Results);
-                    using (HttpClient client = new HttpClient())
+                    using (var client = new HttpClient())
                     {
                         // Blocking on Result wraps failures in AggregateException, so the printed
                         // message may be the wrapper's rather than the HTTP error's.
@@ -110,9 +106,9 @@ namespace SelvoTec
     /// </summary>
     public class ArgsUtils
     {
-        public static ArgsUtils.Arguments GetArguments(params string[] Arguments)
+        public static Arguments GetArguments(params string[] Arguments)
         {
-            ArgsUtils.Arguments arguments = new ArgsUtils.Arguments();
+            var arguments = new Arguments();
             for (int i = 0; i < Arguments.Length; i++)
             {
                 // The value token is not skipped by the loop. It is ignored on the next pass only
@@ -145,18 +141,18 @@ namespace SelvoTec
 
             public string Value { get; private set; }
 
-            internal static ArgsUtils.Argument Set(string Name, string Value)
+            internal static Argument Set(string Name, string Value)
             {
-                return new ArgsUtils.Argument
+                return new Argument
                 {
                     Name = Name,
                     Value = Value
                 };
             }
 
-            internal static ArgsUtils.Argument SetFlag(string Name)
+            internal static Argument SetFlag(string Name)
             {
-                return new ArgsUtils.Argument
+                return new Argument
                 {
                     Name = Name,
                     Value = null
@@ -166,7 +162,7 @@ namespace SelvoTec
 
         public class Arguments
         {
-            private List<ArgsUtils.Argument> _Arguments = new List<ArgsUtils.Argument>();
+            private List<Argument> _Arguments = new List<Argument>();
 
             internal Arguments()
             {
@@ -174,60 +170,54 @@ namespace SelvoTec
 
             internal void AddArgument(string Name, string Value)
             {
-                this._Arguments.Add(ArgsUtils.Argument.Set(Name, Value));
+                _Arguments.Add(Argument.Set(Name, Value));
             }
 
             internal void AddFlag(string Name)
             {
-                this._Arguments.Add(ArgsUtils.Argument.SetFlag(Name));
+                _Arguments.Add(Argument.SetFlag(Name));
             }
 
             public bool HasArgument(string Name)
             {
                 // Lookups ignore case, so "ConnectionString" finds the name stored as
                 // "connectionstring".
-                return this._Arguments.Any((ArgsUtils.Argument arg) => arg.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
+                return _Arguments.Any(arg => arg.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
             }
 
             public string[] GetArguments(string Name)
             {
-                return (from arg in this._Arguments
+                return (from arg in _Arguments
                         where arg.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase)
-                        select arg.Value).ToArray<string>();
+                        select arg.Value).ToArray();
             }
 
             public string GetArgument(string Name)
             {
                 // When a switch is repeated, the first occurrence wins. Use GetArguments(name) to
                 // see all of them.
-                ArgsUtils.Argument argument = this._Arguments.FirstOrDefault((ArgsUtils.Argument arg) => arg.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
-                string result2;
+                var argument = _Arguments.FirstOrDefault(arg => arg.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
                 // Null is returned both for an absent switch and for a flag given without a value.
                 // Use HasArgument to tell these apart.
                 if (argument == null)
                 {
-                    result2 = null;
+                    return null;
                 }
-                else
-                {
-                    result2 = argument.Value;
-                }
-                return result2;
+                return argument.Value;
             }
 
             public T GetArgument<T>(string Name)
             {
-                ArgsUtils.Argument argument = this._Arguments.FirstOrDefault((ArgsUtils.Argument arg) => arg.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
-                T result2;
+                var argument = _Arguments.FirstOrDefault(arg => arg.Name.Equals(Name, StringComparison.InvariantCultureIgnoreCase));
                 // An absent switch and a value-less flag both give default(T), for example 0 for
                 // int or false for bool.
                 if (argument == null)
                 {
-                    result2 = default(T);
+                    return default(T);
                 }
                 else if (argument.Value == null)
                 {
-                    result2 = default(T);
+                    return default(T);
                 }
                 else
                 {
@@ -236,72 +226,71 @@ namespace SelvoTec
                         // Convert.ChangeType parses with the current culture. When it throws, the
                         // type-specific TryParse calls below are tried. Any type not listed ends
                         // as default(T) instead of an exception.
-                        return (T)((object)Convert.ChangeType(argument.Value, typeof(T)));
+                        return (T)Convert.ChangeType(argument.Value, typeof(T));
                     }
                     catch
                     {
-                        bool v;
-                        if (typeof(T).Equals(typeof(bool)) && bool.TryParse(argument.Value, out v))
+                        bool boolValue;
+                        if (typeof(T).Equals(typeof(bool)) && bool.TryParse(argument.Value, out boolValue))
                         {
-                            return (T)((object)Convert.ChangeType(v, typeof(T)));
+                            return (T)Convert.ChangeType(boolValue, typeof(T));
                         }
                         Guid guid;
                         if (typeof(T).Equals(typeof(Guid)) && Guid.TryParse(argument.Value, out guid))
                         {
-                            return (T)((object)Convert.ChangeType(guid, typeof(T)));
+                            return (T)Convert.ChangeType(guid, typeof(T));
                         }
-                        double num;
-                        if (typeof(T).Equals(typeof(double)) && double.TryParse(argument.Value, out num))
+                        double doubleValue;
+                        if (typeof(T).Equals(typeof(double)) && double.TryParse(argument.Value, out doubleValue))
                         {
-                            return (T)((object)Convert.ChangeType(num, typeof(T)));
+                            return (T)Convert.ChangeType(doubleValue, typeof(T));
                         }
-                        float f;
-                        if (typeof(T).Equals(typeof(float)) && float.TryParse(argument.Value, out f))
+                        float floatValue;
+                        if (typeof(T).Equals(typeof(float)) && float.TryParse(argument.Value, out floatValue))
                         {
-                            return (T)((object)Convert.ChangeType(f, typeof(T)));
+                            return (T)Convert.ChangeType(floatValue, typeof(T));
                         }
-                        long num2;
-                        if (typeof(T).Equals(typeof(long)) && long.TryParse(argument.Value, out num2))
+                        long longValue;
+                        if (typeof(T).Equals(typeof(long)) && long.TryParse(argument.Value, out longValue))
                         {
-                            return (T)((object)Convert.ChangeType(num2, typeof(T)));
+                            return (T)Convert.ChangeType(longValue, typeof(T));
                         }
-                        int num3;
-                        if (typeof(T).Equals(typeof(int)) && int.TryParse(argument.Value, out num3))
+                        int intValue;
+                        if (typeof(T).Equals(typeof(int)) && int.TryParse(argument.Value, out intValue))
                         {
-                            return (T)((object)Convert.ChangeType(num3, typeof(T)));
+                            return (T)Convert.ChangeType(intValue, typeof(T));
                         }
                         if (typeof(T).Equals(typeof(bool?)))
                         {
-                            return bool.TryParse(argument.Value, out v) ? (T)((object)v) : default(T);
+                            return bool.TryParse(argument.Value, out boolValue) ? (T)(object)boolValue : default(T);
                         }
                         if (typeof(T).Equals(typeof(Guid?)))
                         {
-                            return Guid.TryParse(argument.Value, out guid) ? (T)((object)guid) : default(T);
+                            return Guid.TryParse(argument.Value, out guid) ? (T)(object)guid : default(T);
                         }
                         if (typeof(T).Equals(typeof(double)))
                         {
-                            return double.TryParse(argument.Value, out num) ? (T)((object)Convert.ChangeType(num, typeof(T))) : default(T);
+                            return double.TryParse(argument.Value, out doubleValue) ? (T)Convert.ChangeType(doubleValue, typeof(T)) : default(T);
                         }
                         if (typeof(T).Equals(typeof(float)))
                         {
-                            return float.TryParse(argument.Value, out f) ? (T)((object)Convert.ChangeType(f, typeof(T))) : default(T);
+                            return float.TryParse(argument.Value, out floatValue) ? (T)Convert.ChangeType(floatValue, typeof(T)) : default(T);
                         }
                         if (typeof(T).Equals(typeof(long)))
                         {
-                            return long.TryParse(argument.Value, out num2) ? (T)((object)Convert.ChangeType(num2, typeof(T))) : default(T);
+                            return long.TryParse(argument.Value, out longValue) ? (T)Convert.ChangeType(longValue, typeof(T)) : default(T);
                         }
                         if (typeof(T).Equals(typeof(int)))
                         {
-                            return int.TryParse(argument.Value, out num3) ? (T)((object)Convert.ChangeType(num3, typeof(T))) : default(T);
+                            return int.TryParse(argument.Value, out intValue) ? (T)Convert.ChangeType(intValue, typeof(T)) : default(T);
                         }
                         if (typeof(T).Equals(typeof(string)))
                         {
-                            return (T)((object)Convert.ChangeType(argument.Value, typeof(T)));
+                            return (T)Convert.ChangeType(argument.Value, typeof(T));
                         }
-                        result2 = default(T);
+                        return default(T);
                     }
                 }
-                return result2;
             }
         }
     }
