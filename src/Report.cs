@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
-using System.IO;
-using System.Windows;
 
 namespace SelvoTec
 {
@@ -106,7 +104,7 @@ namespace SelvoTec
         #region Private Methods
 
         // Method for SQL queries for the reports
-        private static Report Execute(ReportType ReportType, DateTime Date, DateTime DateII)
+        private static Report Execute(ReportType ReportType, DateTime Date, DateTime EndDate)
         {
             var results = new DataTable();
 
@@ -160,7 +158,7 @@ namespace SelvoTec
                             reader = dataStore.Select(@"SELECT Scripts.Name as Workflow, workitems.OutcomeString as Outcome, avg(DATEDIFF(minute, datestarted, datestopped)) as  inMinutes, avg(DATEDIFF(second, datestarted, datestopped)) as inSeconds, Count(*) as Items 
             FROM Workitems
             Join scripts on scripts.id = workitems.scriptid
-            where DateStopped >= '{0}' and DateStopped < '{1}' and DateStopped > DateStarted and workitems.statusstring = 'Completed' and (workitems.outcomestring = 'Success' or workitems.outcomestring = 'Pended' or  workitems.outcomestring = 'SkipProcessing' or workitems.outcomestring = 'ManualReview') group by workitems.OutcomeString, Scripts.Name", Date, DateII.AddDays(1)); 
+            where DateStopped >= '{0}' and DateStopped < '{1}' and DateStopped > DateStarted and workitems.statusstring = 'Completed' and (workitems.outcomestring = 'Success' or workitems.outcomestring = 'Pended' or  workitems.outcomestring = 'SkipProcessing' or workitems.outcomestring = 'ManualReview') group by workitems.OutcomeString, Scripts.Name", Date, EndDate.AddDays(1)); 
                         }
                         else
                         {
@@ -169,7 +167,7 @@ namespace SelvoTec
                             reader = dataStore.Select(@"SELECT Scripts.Name as Workflow, workitems.OutcomeString as Outcome, avg(DATEDIFF(minute, datestarted, datestopped)) as  inMinutes, avg(DATEDIFF(second, datestarted, datestopped)) as inSeconds, Count(*) as Items 
             FROM Workitems
             Join scripts on scripts.id = workitems.scriptid
-            where DateStopped >= '{0}' and DateStopped < '{1}' and DateStopped > DateStarted and workitems.statusstring = 'Completed' and (workitems.outcomestring = 'Success' or workitems.outcomestring = 'Pended' or  workitems.outcomestring = 'Skipped' or workitems.outcomestring = 'ManualReview') group by workitems.OutcomeString, Scripts.Name", Date, DateII.AddDays(1));
+            where DateStopped >= '{0}' and DateStopped < '{1}' and DateStopped > DateStarted and workitems.statusstring = 'Completed' and (workitems.outcomestring = 'Success' or workitems.outcomestring = 'Pended' or  workitems.outcomestring = 'Skipped' or workitems.outcomestring = 'ManualReview') group by workitems.OutcomeString, Scripts.Name", Date, EndDate.AddDays(1));
                         }
                         break;
                     //Processed by Workflow report - totals process
@@ -195,7 +193,7 @@ namespace SelvoTec
         		SUM(CASE WHEN OutcomeString= 'Error' or OutcomeString = 'Unsuccessful' or OutcomeString = 'Unknown' or OutcomeString = 'TimedOut' or OutcomeString = 'ErrorOccured' THEN 1 ELSE 0 END)
         		) FROM WorkItems JOIN Scripts on Scripts.Id = WorkItems.ScriptId WHERE DateStopped >='{0}' AND DateStopped<'{1}' GROUP BY ScriptId ) 
         Select Workflow, Success, Pended, Skipped, ManualReview, Error, Total, CASE WHEN Total=0 THEN '0.00%' ELSE CAST(CAST(CAST(Success as float) / CAST(Total as float) as decimal(6,2))*100 as varchar(6))+'%' END as SuccessRate
-        FROM Outcomes order by Workflow asc", Date, DateII.AddDays(1));
+        FROM Outcomes order by Workflow asc", Date, EndDate.AddDays(1));
                         break;
                     }
                     else
@@ -218,7 +216,7 @@ namespace SelvoTec
         		SUM(CASE WHEN OutcomeString= 'Error' or OutcomeString = 'Unsuccessful' or OutcomeString = 'Unknown' or OutcomeString = 'TimedOut' THEN 1 ELSE 0 END)
         		) FROM WorkItems JOIN Scripts on Scripts.Id = WorkItems.ScriptId WHERE DateStopped >='{0}' AND DateStopped<'{1}' GROUP BY ScriptId ) 
         Select Workflow, Success, Pended, Skipped, ManualReview, Error, Total, CASE WHEN Total=0 THEN '0.00%' ELSE CAST(CAST(CAST(Success as float) / CAST(Total as float) as decimal(6,2))*100 as varchar(6))+'%' END as SuccessRate
-        FROM Outcomes order by Workflow asc", Date, DateII.AddDays(1));
+        FROM Outcomes order by Workflow asc", Date, EndDate.AddDays(1));
                         break;
                     }
                     //Processed by Workflow report
@@ -242,7 +240,7 @@ AS
 		)FROM WorkItems 
         JOIN Scripts on Scripts.Id = WorkItems.ScriptId 
         WHERE DateStopped >='{0}' AND DateStopped<'{1}' GROUP BY ScriptId) 
-Select Workflow, Success, Pended, Skipped, ManualReview, Total, CASE WHEN Total=0 THEN '0.00%' ELSE CAST(CAST(CAST(Success as float) / CAST(Total as float) as decimal(6,2))*100 as varchar(6))+'%' END as SuccessRate FROM Outcomes order by Workflow asc", Date, DateII.AddDays(1));
+Select Workflow, Success, Pended, Skipped, ManualReview, Total, CASE WHEN Total=0 THEN '0.00%' ELSE CAST(CAST(CAST(Success as float) / CAST(Total as float) as decimal(6,2))*100 as varchar(6))+'%' END as SuccessRate FROM Outcomes order by Workflow asc", Date, EndDate.AddDays(1));
                         }
                         else
                         { 
@@ -261,7 +259,7 @@ AS
 		)FROM WorkItems 
         JOIN Scripts on Scripts.Id = WorkItems.ScriptId 
         WHERE DateStopped >='{0}' AND DateStopped<'{1}' GROUP BY ScriptId) 
-Select Workflow, Success, Pended, Skipped, ManualReview, Total, CASE WHEN Total=0 THEN '0.00%' ELSE CAST(CAST(CAST(Success as float) / CAST(Total as float) as decimal(6,2))*100 as varchar(6))+'%' END as SuccessRate FROM Outcomes order by Workflow asc", Date, DateII.AddDays(1));
+Select Workflow, Success, Pended, Skipped, ManualReview, Total, CASE WHEN Total=0 THEN '0.00%' ELSE CAST(CAST(CAST(Success as float) / CAST(Total as float) as decimal(6,2))*100 as varchar(6))+'%' END as SuccessRate FROM Outcomes order by Workflow asc", Date, EndDate.AddDays(1));
                         }
                         break;
 
@@ -307,14 +305,14 @@ FROM (SELECT Scripts.Name AS 'Workflow',
 	AND WorkItems.DateStarted>='{0}'
 	AND WorkItems.DateStarted<'{1}'
 	GROUP BY Scripts.Name) fullDataSet
-GROUP BY fullDataSet.Workflow;", Date, DateII.AddDays(1));
+GROUP BY fullDataSet.Workflow;", Date, EndDate.AddDays(1));
                         break;
 
                     //Billable report
                     case ReportType.Billable:
                         // Any BillableOutcomeString other than 'Billable', including NULL, is
                         // counted as NonBillable.
-                        reader = dataStore.Select(@"SELECT (SELECT Name FROM Scripts Where Scripts.Id=WorkItems.ScriptId) As Workflow, SUM(CASE WHEN BillableOutcomeString='Billable' THEN 1 ELSE 0 END) AS Billable, SUM(CASE WHEN BillableOutcomeString='Billable' THEN 0 ELSE 1 END) AS NonBillable FROM WorkItems WHERE DateStopped>='{0}' AND DateStopped<'{1}' GROUP BY ScriptId;", Date, DateII.AddDays(1));
+                        reader = dataStore.Select(@"SELECT (SELECT Name FROM Scripts Where Scripts.Id=WorkItems.ScriptId) As Workflow, SUM(CASE WHEN BillableOutcomeString='Billable' THEN 1 ELSE 0 END) AS Billable, SUM(CASE WHEN BillableOutcomeString='Billable' THEN 0 ELSE 1 END) AS NonBillable FROM WorkItems WHERE DateStopped>='{0}' AND DateStopped<'{1}' GROUP BY ScriptId;", Date, EndDate.AddDays(1));
                         break;
 
                     //Totals with errors
@@ -334,7 +332,7 @@ TotalValues (TotalProcessed, ID) AS(SELECT (TotalSuccess+TotalPended+TotalSkippe
 FROM TotalOutcomes)
 Select TotalSuccess + TotalPended as TotalSuccess, TotalSkipped, TotalManualReview + TotalError as TotalManualReview, TotalProcessed, CAST(CAST(CAST((SELECT TotalSuccess + TotalPended) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS SuccessRate, 
 CAST(CAST(CAST((SELECT TotalSkipped) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS SkipRate, CAST(CAST(CAST((SELECT TotalManualReview + TotalError) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2))as varchar(6)) + '%' AS ManualReviewRate 
-FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1));
+FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, EndDate.AddDays(1));
                         }
                         else if (ClientName.ToLower().Contains("privono"))
                         {
@@ -346,7 +344,7 @@ FROM TotalOutcomes)
 Select TotalSuccess, TotalPended, TotalSkipped, TotalManualReview, TotalError, TotalProcessed, CAST(CAST(CAST((SELECT TotalSuccess) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS SuccessRate, 
 CAST(CAST(CAST((SELECT TotalPended) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS PendRate, CAST(CAST(CAST((SELECT TotalSkipped) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS SkipRate, CAST(CAST(CAST((SELECT TotalManualReview) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2))as varchar(6)) + '%' AS ManualReviewRate,
 CAST(CAST(CAST((SELECT TotalError) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2))as varchar(6)) + '%' AS ErrorRate 
-FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1));
+FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, EndDate.AddDays(1));
                         }
 
                         else
@@ -359,7 +357,7 @@ FROM TotalOutcomes)
 Select TotalSuccess, TotalPended, TotalSkipped, TotalManualReview, TotalError, TotalProcessed, CAST(CAST(CAST((SELECT TotalSuccess) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS SuccessRate, 
 CAST(CAST(CAST((SELECT TotalPended) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS PendRate, CAST(CAST(CAST((SELECT TotalSkipped) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2)) as varchar(6)) + '%' AS SkipRate, CAST(CAST(CAST((SELECT TotalManualReview) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2))as varchar(6)) + '%' AS ManualReviewRate,
 CAST(CAST(CAST((SELECT TotalError) as float)/CAST((SELECT TotalProcessed) as float)*100 as decimal(6,2))as varchar(6)) + '%' AS ErrorRate 
-FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1));
+FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, EndDate.AddDays(1));
                         }
                         break;
                     //Totals without errors
@@ -376,7 +374,7 @@ FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1)
     1 FROM WorkItems WHERE DateStopped>='{0}' AND DateStopped<'{1}'), 
 TotalValues (TotalProcessed, ID) AS (SELECT(TotalSuccess+TotalPended+TotalSkipped+TotalManualReview),1 FROM TotalOutcomes)
 Select TotalSuccess, TotalPended, TotalSkipped, TotalManualReview, TotalProcessed, CAST(CAST(CAST((SELECT TotalSuccess) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS SuccessRate, CAST(CAST(CAST((SELECT TotalPended) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS PendRate, CAST(CAST(CAST((SELECT TotalSkipped) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS SkipRate, CAST(CAST(CAST((SELECT TotalManualReview) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2))as varchar(6)) + '%' AS ManualReviewRate 
-FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1));
+FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, EndDate.AddDays(1));
                         }
                         
                         else
@@ -390,7 +388,7 @@ FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1)
 TotalValues (TotalProcessed, ID) AS (SELECT(TotalSuccess+TotalPended+TotalSkipped+TotalManualReview),1 FROM TotalOutcomes)
 Select TotalSuccess, TotalPended, TotalSkipped, TotalManualReview, TotalProcessed, CAST(CAST(CAST((SELECT TotalSuccess) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS SuccessRate, 
 CAST(CAST(CAST((SELECT TotalPended) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS PendRate, CAST(CAST(CAST((SELECT TotalSkipped) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2)) as varchar(6)) + '%' AS SkipRate, CAST(CAST(CAST((SELECT TotalManualReview) as float)/NULLIF(CAST((SELECT TotalProcessed) as float), 0)*100 as decimal(6,2))as varchar(6)) + '%' AS ManualReviewRate 
-FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, DateII.AddDays(1));
+FROM TotalOutcomes o JOIN TotalValues v ON o.ID = v.ID", Date, EndDate.AddDays(1));
                         }
                         break;
                 }
