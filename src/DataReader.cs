@@ -6,7 +6,7 @@ using System.Linq;
 namespace SelvoTec
 {
     /// <summary>
-    /// Throws an exception that has inforamtion about the query that was being executed.
+    /// Throws an exception that has information about the query that was being executed.
     /// </summary>
     public class DataReader : IDisposable
     {
